@@ -26,7 +26,7 @@ namespace FoodStackPlus
     public static class ModConfig
     {
         /// <summary>
-        /// This matches the literal 3 in MaxSlots, but that getter never reads this constant.
+        /// The game's own number of food slots, used by MaxSlots when the slot option is off.
         /// </summary>
         private const int VanillaSlots = 3;
         private static ConfigEntry<bool> modEnabled;
@@ -76,7 +76,7 @@ namespace FoodStackPlus
         {
             // With the slot option off the vanilla 3 applies even while the mod is enabled; the
             // range keeps the custom value between 1 and 16.
-            get { return slotsEnabled.Value ? maxFoodSlots.Value : 3; }
+            get { return slotsEnabled.Value ? maxFoodSlots.Value : VanillaSlots; }
         }
 
         public static int MaxSameFood
