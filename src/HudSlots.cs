@@ -95,13 +95,13 @@ namespace FoodStackPlus
 
             // The slot offset is the difference between the last two slots, with a fallback
             // when they sit at the same position.
-            bool[] isPair = new bool[clonedRoot.Count];
+            bool[] isWrapper = new bool[clonedRoot.Count];
             Vector2[] offset = new Vector2[clonedRoot.Count];
             for (int i = 0; i < clonedRoot.Count; i++)
             {
                 // A cloned root that is not itself one of the three elements is a wrapper, and the
                 // Postfix toggles it.
-                isPair[i] = Array.IndexOf(a, clonedRoot[i]) < 0;
+                isWrapper[i] = Array.IndexOf(a, clonedRoot[i]) < 0;
                 RectTransform ta = clonedRoot[i] as RectTransform;
                 RectTransform tb = sourceRoot[i] as RectTransform;
                 offset[i] = ta != null && tb != null
@@ -134,7 +134,7 @@ namespace FoodStackPlus
                     if (ct != null && st != null)
                         ct.anchoredPosition = st.anchoredPosition + offset[i];
 
-                    if (isPair[i])
+                    if (isWrapper[i])
                     {
                         // Always true while building, since target is MaxSlots; the Postfix sets
                         // the real visibility.
